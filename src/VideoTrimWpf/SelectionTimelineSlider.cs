@@ -16,8 +16,7 @@ namespace VideoTrimWpf
         #region Selection Thumb Fields
 
         /// <summary>
-        /// Never read in the shown code. The snap countdown in _snapping is only ever reset to zero
-        /// here.
+        /// Number of DragDelta events swallowed after a selection thumb snaps to the playhead.
         /// </summary>
         private const int _SNAPCOUNT = 10;
         private Thumb _startThumb;
@@ -152,6 +151,14 @@ namespace VideoTrimWpf
 
         static SelectionTimelineSlider()
         {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(SelectionTimelineSlider),
+                new FrameworkPropertyMetadata(typeof(SelectionTimelineSlider)));
+            SelectionStartProperty.OverrideMetadata(typeof(SelectionTimelineSlider),
+                new FrameworkPropertyMetadata(null, new CoerceValueCallback(CoerceSelectionStart)));
+            SelectionEndProperty.OverrideMetadata(typeof(SelectionTimelineSlider),
+                new FrameworkPropertyMetadata(null, new CoerceValueCallback(CoerceSelectionEnd)));
+            ValueProperty.OverrideMetadata(typeof(SelectionTimelineSlider),
+                new FrameworkPropertyMetadata(null, new CoerceValueCallback(ConstrainToSelectionRange)));
         }
 
         #endregion Constructor
@@ -563,6 +570,11 @@ namespace VideoTrimWpf
                 double proposed = track.ValueFromDistance(e.HorizontalChange, e.VerticalChange);
 
                 SelectionStart += proposed;
+                if (SnapRange > 0 && Math.Abs(SelectionStart - Value) <= SnapRange)
+                {
+                    SelectionStart = Value;
+                    _snapping = _SNAPCOUNT;
+                }
 
                 Thumb source = e.OriginalSource as Thumb;
                 if (source != null)
@@ -622,6 +634,11 @@ namespace VideoTrimWpf
                 // Coercion of SelectionEnd keeps it at least MinSelectionRange past SelectionStart
                 // and at most Maximum.
                 SelectionEnd += proposed;
+                if (SnapRange > 0 && Math.Abs(SelectionEnd - Value) <= SnapRange)
+                {
+                    SelectionEnd = Value;
+                    _snapping = _SNAPCOUNT;
+                }
 
                 Thumb source = e.OriginalSource as Thumb;
                 if (source != null)
