@@ -59,8 +59,8 @@ namespace WPFTest
             double nGridWidth = this.Width - 10;
             // Rows and Columns are whole cells, so leftover space is split evenly above and below
             // the grid by the centring term in nLeft.
-            this.Rows = (int)(nGridHeight / HorizontalSpacing);
-            this.Columns = (int)(nGridWidth / VerticalSpacing);
+            this.Rows = (int)(nGridHeight / VerticalSpacing);
+            this.Columns = (int)(nGridWidth / HorizontalSpacing);
             double nHeight = this.Rows * VerticalSpacing;
             double nWidth = this.Columns * HorizontalSpacing;
             double nLeft = nameBounds.Height + 5 + (nGridHeight - nHeight) / 2;

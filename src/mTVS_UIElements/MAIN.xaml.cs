@@ -8,11 +8,9 @@ namespace mTVS_UIElements
     /// </summary>
     public partial class Window1 : Window
     {
-        /// <summary>
-        /// Does not call InitializeComponent, so the named XAML buttons stay unloaded and null.
-        /// </summary>
         public Window1()
         {
+            InitializeComponent();
         }
     }
 }
