@@ -132,6 +132,11 @@ namespace WPFTest
             if (_slider.IsSeeking)
             {
                 _engine.Seek(e.NewValue);
+                // Play then resumes from the sought position rather than starting over.
+                if (_previewState == MV_PREVIEW_STATE.STOPPED)
+                {
+                    _previewState = MV_PREVIEW_STATE.PAUSED;
+                }
             }
         }
 
