@@ -2,8 +2,9 @@
  * Stand-in for the vendor's native video engine, TVSUnmanaged.dll, which can't be had.
  * It exports the entry points that VSEngine declares and reads YUV4MPEG2 (.y4m) streams only.
  * It plays by reporting each frame's progress at the clip's frame rate, analyses the deshake
- * range without measuring motion (every graph value is 0), and saves by copying the header and
- * the frames of the deshake range, whatever the save type.
+ * range by giving every graph type the same measure for each frame, the mean absolute difference
+ * of its luma plane from the previous frame's (0 for the clip's first frame), and saves by copying
+ * the header and the frames of the deshake range, whatever the save type.
  */
 #include <stdio.h>
 #include <stdlib.h>
@@ -57,6 +58,7 @@ static RealTimeGraphCallback g_graph[GRAPH_TYPES];
 /* The loaded clip: the open stream, or NULL before a clip is loaded */
 static FILE *g_file;
 static long g_frame_bytes;
+static long g_luma_bytes;
 static int g_frame_count;
 static double g_frame_rate;
 /* The deshake range, in seconds */
@@ -205,6 +207,18 @@ static long picture_bytes(long width, long height, const char *colour)
     return width * height + 2 * chroma;
 }
 
+/* The mean absolute difference of two pictures' luma planes */
+static float luma_difference(const char *picture, const char *previous)
+{
+    long i;
+    double sum = 0;
+    for (i = 0; i < g_luma_bytes; i++)
+    {
+        sum += abs((unsigned char)picture[i] - (unsigned char)previous[i]);
+    }
+    return (float)(sum / g_luma_bytes);
+}
+
 /* Reads the next frame's header line and picture; 1 when the frame is whole. */
 static int read_frame(FILE *file, char *line, int line_size, char *picture)
 {
@@ -270,6 +284,7 @@ EXPORT int CALL LoadFile(const path_char *strFilePath, VideoData *data)
     }
 
     g_frame_bytes = picture_bytes(width, height, colour);
+    g_luma_bytes = (long)width * height;
     picture = malloc((size_t)g_frame_bytes);
     while (picture && read_frame(file, line, sizeof line, picture))
     {
@@ -359,6 +374,11 @@ EXPORT int CALL SetDeshakeRange(double dStart, double dEnd)
 
 EXPORT int CALL StartAnalysis(ProgressCallback pcAnalysisCallback)
 {
+    char line[1024];
+    char *picture;
+    char *previous;
+    char *swap;
+    float difference;
     int frame;
     int type;
     int done = 0;
@@ -368,22 +388,39 @@ EXPORT int CALL StartAnalysis(ProgressCallback pcAnalysisCallback)
     {
         return FileNotLoaded;
     }
+    picture = malloc((size_t)g_frame_bytes);
+    previous = malloc((size_t)g_frame_bytes);
+    if (!picture || !previous)
+    {
+        free(picture);
+        free(previous);
+        return GenericFailure;
+    }
     total = frames_in_range();
     g_stop_analysis = 0;
-    for (frame = 0; frame < g_frame_count && !g_stop_analysis; frame++)
+    fseek(g_file, 0, SEEK_SET);
+    fgets(line, sizeof line, g_file);
+    for (frame = 0; frame < g_frame_count && !g_stop_analysis
+        && read_frame(g_file, line, sizeof line, picture); frame++)
     {
         if (in_range(frame))
         {
+            difference = frame > 0 ? luma_difference(picture, previous) : 0.0f;
             for (type = 0; type < GRAPH_TYPES; type++)
             {
                 if (g_graph[type])
                 {
-                    g_graph[type](frame, 0.0f);
+                    g_graph[type](frame, difference);
                 }
             }
             report(pcAnalysisCallback, (double)++done / total, Running);
         }
+        swap = previous;
+        previous = picture;
+        picture = swap;
     }
+    free(picture);
+    free(previous);
     report(pcAnalysisCallback, 1.0, Completed);
     return Success;
 }

@@ -25,6 +25,7 @@ namespace VideoTrimWpf.Tests
         private readonly List<(double Progress, VSE_CallbackStates State)> _played = new List<(double, VSE_CallbackStates)>();
         private readonly List<(double Progress, VSE_CallbackStates State)> _reported = new List<(double, VSE_CallbackStates)>();
         private readonly List<int> _graphFrames = new List<int>();
+        private readonly List<float> _graphValues = new List<float>();
         private readonly ManualResetEventSlim _stopped = new ManualResetEventSlim();
         private readonly ProgressCallback _playCallback;
         private readonly VSEngine _engine;
@@ -158,6 +159,8 @@ namespace VideoTrimWpf.Tests
 
             GC.KeepAlive(graphCallback);
             Assert.Equal(new[] { 2, 3 }, _graphFrames);
+            // Each frame's luma differs by 1 in every byte from the frame before it.
+            Assert.Equal(new[] { 1f, 1f }, _graphValues);
             Assert.Equal(new[] { 0.5, 1.0 }, Progresses(_reported, VSE_CallbackStates.Running));
             Assert.Equal(VSE_CallbackStates.Completed, _reported.Last().State);
         }
@@ -225,6 +228,7 @@ namespace VideoTrimWpf.Tests
         private int OnGraph(int nFrame, float fData)
         {
             _graphFrames.Add(nFrame);
+            _graphValues.Add(fData);
             return 0;
         }
 
