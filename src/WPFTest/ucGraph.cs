@@ -128,8 +128,10 @@ namespace WPFTest
         public int RealTimeGraphCallback(int nFrame, float fData)
         {
             // The engine may resend a frame it already reported, and that overwrites the stored
-            // sample. A frame number beyond the end is appended at the next index, not at nFrame,
-            // so skipped frames shift later samples left.
+            // sample. Frames skipped before nFrame are stored as 0, so each sample sits at its
+            // frame number, as SetFrame reads it.
+            while (nFrame > _dataPoints.Count)
+                _dataPoints.Add(0);
             if (nFrame >= _dataPoints.Count)
                 _dataPoints.Add(fData);
             else
