@@ -58,16 +58,15 @@ namespace WPFTest
             double nGridHeight = this.Height - nameBounds.Bottom - 10;
             double nGridWidth = this.Width - 10;
             // Rows and Columns are whole cells, so leftover space is split evenly above and below
-            // the grid by the centring term in nLeft.
+            // the grid by the centring term in nTop.
             this.Rows = (int)(nGridHeight / VerticalSpacing);
             this.Columns = (int)(nGridWidth / HorizontalSpacing);
             double nHeight = this.Rows * VerticalSpacing;
             double nWidth = this.Columns * HorizontalSpacing;
-            double nLeft = nameBounds.Height + 5 + (nGridHeight - nHeight) / 2;
-            double nTop = 5;
-            // Rect takes (x, y, width, height), so nTop is used as x and nLeft as y. The graph
-            // begins 5 units from the left and just below the name label.
-            this.GraphBounds = new Rect(nTop, nLeft, nWidth, nHeight);
+            double nTop = nameBounds.Height + 5 + (nGridHeight - nHeight) / 2;
+            double nLeft = 5;
+            // The graph begins 5 units from the left and just below the name label.
+            this.GraphBounds = new Rect(nLeft, nTop, nWidth, nHeight);
             // Redraws the line for the stored frame so the plotted points follow the new bounds
             // after a resize.
             SetFrame(_Frame);
@@ -98,7 +97,7 @@ namespace WPFTest
             polyline.Points.Clear();
             double nStart = this.GraphBounds.Left;
             double nBase = this.GraphBounds.Top + this.GraphBounds.Height / 2;
-            Vector offset = System.Windows.Media.VisualTreeHelper.GetOffset(_canvas);
+            Vector offset = VisualTreeHelper.GetOffset(_canvas);
             // Draws backwards from the current frame, newest sample at the left edge. The clamp
             // keeps the index in range when the frame runs ahead of the data received, and an
             // empty list gives -1, so nothing is drawn.
@@ -111,7 +110,7 @@ namespace WPFTest
                 Point p = new Point(nStart, nBase + _dataPoints[i--] / Scale * (nBase - this.GraphBounds.Top));
                 // GraphBounds is measured in the control's space, so the canvas offset is
                 // subtracted to place points in canvas coordinates.
-                p.Offset(-1 * offset.X, -1 * offset.Y);
+                p.Offset(-offset.X, -offset.Y);
                 polyline.Points.Add(p);
                 // Each older sample sits 4 units further right, and drawing stops at the right
                 // edge of the graph, so only as many samples as fit are plotted.
@@ -144,7 +143,7 @@ namespace WPFTest
 
         private static Rect GetBoundsInParentCoordinateSpace(Control control)
         {
-            Vector offset = System.Windows.Media.VisualTreeHelper.GetOffset(control);
+            Vector offset = VisualTreeHelper.GetOffset(control);
             Rect rectangle = new Rect(offset.X, offset.Y, control.ActualWidth, control.ActualHeight);
             return rectangle;
         }
@@ -152,11 +151,11 @@ namespace WPFTest
 
         protected override void OnRender(DrawingContext drawingContext)
         {
-            Pen pen = new Pen(new SolidColorBrush(Color.FromRgb((byte)44, (byte)46, (byte)52)), 1);
+            Pen pen = new Pen(new SolidColorBrush(Color.FromRgb(44, 46, 52)), 1);
             pen.DashStyle = DashStyles.Dash;
             Pen border = new Pen(new SolidColorBrush(Colors.Black), 2);
 
-            Brush b = new SolidColorBrush(Color.FromRgb((byte)18, (byte)19, (byte)21));
+            Brush b = new SolidColorBrush(Color.FromRgb(18, 19, 21));
             // Height - 5 leaves a 5 unit strip unpainted at the bottom of the control. Width and
             // Height must be set explicitly, since NaN from auto sizing gives an empty rectangle
             // here.
