@@ -50,8 +50,8 @@ namespace VideoTrimWpf
 
         public void EnableTrimControls(bool bEnable)
         {
-            Path_Copy.Visibility =
-           Path_Copy1.Visibility =
+            _pathStartDeshake.Visibility =
+           _pathStopDeshake.Visibility =
            _lblStartDeshake.Visibility =
            _lblStopDeshake.Visibility = bEnable ? Visibility.Visible : Visibility.Collapsed;
             // Hiding clears the labels, so the previous clip's times are not shown if the controls
