@@ -22,7 +22,7 @@ namespace VideoTrimWpf
             public int bit_rate; // bits per second (IN ORIGINAL FILE, NOT OUR PROCESSED VERSION)
             public double play_time; // play_time is in seconds
             public IntPtr handle;
-            public System.IntPtr bytes;
+            public IntPtr bytes;
         };
 
         public enum VSE_SaveType
@@ -153,7 +153,7 @@ namespace VideoTrimWpf
             public static extern int ToggleMute(bool bMute);
 
             [DllImport("TVSUnmanaged.dll", EntryPoint = "Seek")]
-            public static extern int Seek(double nPosition);
+            public static extern int Seek(double dPosition);
 
             // Specifies the range of the video (in seconds) that you want to deshake
             // The default is the entire duration of the video
@@ -250,11 +250,11 @@ namespace VideoTrimWpf
             return (VSE_Errors)(UNManaged.SetVolume(nVolume));
         }
 
-        public VSE_Errors Seek(double nPosition)
+        public VSE_Errors Seek(double dPosition)
         {
             // Seek takes seconds, not a fraction, so a display fraction has to be multiplied by
             // Data.play_time first.
-            return (VSE_Errors)(UNManaged.Seek((double)(nPosition)));
+            return (VSE_Errors)(UNManaged.Seek(dPosition));
         }
 
         public VSE_Errors SetDeshakeRange(double dStart, double dEnd)

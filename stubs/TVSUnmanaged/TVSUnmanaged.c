@@ -350,9 +350,9 @@ EXPORT int CALL Stop(void)
     return Success;
 }
 
-EXPORT int CALL Seek(double nPosition)
+EXPORT int CALL Seek(double dPosition)
 {
-    int frame = (int)(nPosition * g_frame_rate + 0.5);
+    int frame = (int)(dPosition * g_frame_rate + 0.5);
     if (!g_file)
     {
         return FileNotLoaded;
