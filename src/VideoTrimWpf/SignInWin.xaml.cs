@@ -22,8 +22,8 @@ namespace VideoTrimWpf
         {
             Point dpi = Toolbox.Utils.GetDPI(this);
             // Scale factors relative to 96 DPI, for example 144 DPI gives 1.5.
-            double txScale = (double)dpi.X / (double)96;
-            double tyScale = (double)dpi.Y / (double)96;
+            double txScale = dpi.X / 96;
+            double tyScale = dpi.Y / 96;
 
             //host for web browser
             WebBrowserControl webBrowser = new WebBrowserControl();
