@@ -28,8 +28,7 @@ namespace VideoTrimWpf
 
             // The format resource receives the full version string as {0} and the version without
             // alpha as {1}.
-            String termVersion = String.Format(Properties.Resources.MVAbouttbkVersion, verStr, verStrNoAlpha);
-            tbkVersion.Text = termVersion;
+            tbkVersion.Text = String.Format(Properties.Resources.MVAbouttbkVersion, verStr, verStrNoAlpha);
         }
 
         private void MVAbout_PreviewMouseDown(object sender, MouseButtonEventArgs e)
@@ -51,7 +50,6 @@ namespace VideoTrimWpf
             // Passed without a scheme, so how it opens depends on SHExecOpen and the shell.
             string mvWebUrl = "www.vendor.example";
             MVRTL.SHExecOpen(mvWebUrl);
-            return;
         }
     }
 }
